@@ -50,6 +50,18 @@ namespace RALMEDEX.DASLib.Utility
         }
     }
 
+    public static class Utility
+    {
+        /// <summary>
+        /// The population standard deviation of the values (0 for a single value)
+        /// </summary>
+        public static double CalculateStdDev(double[] values)
+        {
+            double average = values.Average();
+            return Math.Sqrt(values.Average(v => (v - average) * (v - average)));
+        }
+    }
+
     public class StopWatchQueue
     {
         readonly Stopwatch stopWatch;
