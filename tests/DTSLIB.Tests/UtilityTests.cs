@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -90,20 +89,10 @@ namespace RALMEDEX.DASLib.Tests
             double[] stats = lines[1].Split(' ').Select(p => double.Parse(p.Split('=')[1], CultureInfo.CurrentCulture)).ToArray();
             double average = times.Average();
             double stdDev = Math.Sqrt(times.Sum(t => (t - average) * (t - average)) / times.Length);
-            Assert.Equal(new[] { times.Max(), times.Min(), average, stdDev }, stats, new ToleranceComparer());
-        }
-
-        private class ToleranceComparer : IEqualityComparer<double>
-        {
-            public bool Equals(double x, double y)
-            {
-                return Math.Abs(x - y) < 1e-6;
-            }
-
-            public int GetHashCode(double value)
-            {
-                return 0;
-            }
+            Assert.Equal(times.Max(), stats[0], 6);
+            Assert.Equal(times.Min(), stats[1], 6);
+            Assert.Equal(average, stats[2], 6);
+            Assert.Equal(stdDev, stats[3], 6);
         }
 
         [Fact]
