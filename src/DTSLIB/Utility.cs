@@ -243,7 +243,7 @@ namespace RALMEDEX.DASLib.Utility
                             return;
                         }
                     }
-                    _ByteQueue.Enqueue((T[])newData.Clone());
+                    _ByteQueue.Enqueue(newData == null ? new T[0] : (T[])newData.Clone());
 
                     _ByteQueueEvent.Set();
                 }
@@ -286,7 +286,7 @@ namespace RALMEDEX.DASLib.Utility
             {
                 lock (_ByteQueueLock)
                 {
-                    _ByteQueueEvent = new ManualResetEvent(false);
+                    _ByteQueueEvent.Reset();
                     if (_ByteQueue.Count == 0)
                     {
                         return new T[0];
@@ -329,7 +329,7 @@ namespace RALMEDEX.DASLib.Utility
             {
                 lock (_ByteQueueLock)
                 {
-                _ByteQueueEvent = new ManualResetEvent(false);
+                    _ByteQueueEvent.Reset();
                     _ByteQueue.Clear();
                 }
             }
@@ -467,6 +467,11 @@ namespace RALMEDEX.DASLib.Utility
             return new byte[] { (byte)((input >> 56) & 0xff), (byte)((input >> 48) & 0xff),
                 (byte)((input >> 40) & 0xff), (byte)((input >> 32) & 0xff), (byte)((input >> 24) & 0xff),
                 (byte)((input >> 16) & 0xff), (byte)((input >> 8) & 0xff), (byte)(input & 0xff) };
+        }
+
+        static public Byte[] ToByteArray(Int64 input)
+        {
+            return ToByteArray(unchecked((UInt64)input));
         }
 
         static public Byte[] ToByteArray(float input)

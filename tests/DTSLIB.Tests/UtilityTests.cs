@@ -24,7 +24,7 @@ namespace RALMEDEX.DASLib.Tests
             ByteConvertor.Convert(ByteConvertor.ToByteArray(-123456789), 0, out i32);
             Assert.Equal(-123456789, i32);
             Int64 i64;
-            ByteConvertor.Convert(ByteConvertor.ToByteArray(unchecked((UInt64)(-1234567890123L))), 0, out i64);
+            ByteConvertor.Convert(ByteConvertor.ToByteArray(-1234567890123L), 0, out i64);
             Assert.Equal(-1234567890123L, i64);
             UInt64 u64;
             ByteConvertor.Convert(ByteConvertor.ToByteArray(0xFEDCBA9876543210UL), 0, out u64);
@@ -108,6 +108,7 @@ namespace RALMEDEX.DASLib.Tests
         public void SecureQueueJoinsArraysEnqueuedFromAnotherThread()
         {
             SecureQueue<byte> queue = new SecureQueue<byte>(SecureQueue<byte>.NullPolicy.DenyNull, "Joined");
+            WaitHandle dataReady = queue.QueueWaitHandle;
             Thread producer = new Thread(() =>
             {
                 queue.Enqueue(new byte[] { 1, 2 });
@@ -119,6 +120,7 @@ namespace RALMEDEX.DASLib.Tests
 
             Assert.Equal(new byte[] { 1, 2, 3 }, queue.Dequeue(true));
             Assert.True(queue.IsEmpty());
+            Assert.False(dataReady.WaitOne(0));
         }
 
         [Fact]
@@ -136,9 +138,16 @@ namespace RALMEDEX.DASLib.Tests
             Assert.True(skip.IsEmpty());
 
             skip.Enqueue(new byte[] { 7 });
+            WaitHandle dataReady = skip.QueueWaitHandle;
             skip.Flush();
             Assert.True(skip.IsEmpty());
+            Assert.False(dataReady.WaitOne(0));
             Assert.Empty(skip.Dequeue(false));
+
+            SecureQueue<byte> allow = new SecureQueue<byte>(SecureQueue<byte>.NullPolicy.AllowNull, "AllowQueue");
+            allow.Enqueue(null);
+            allow.Enqueue(new byte[] { 7 });
+            Assert.Equal(new byte[] { 7 }, allow.Dequeue(false));
         }
     }
 }
