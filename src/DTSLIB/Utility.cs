@@ -89,12 +89,12 @@ namespace RALMEDEX.DASLib.Utility
             double[] times = new double[this.watchQueue.Count];
             for (int i = 0; i < times.Length; i++)
             {
-                times[i] = (double) System.Convert.ToDouble(this.watchQueue.Dequeue()) / System.Diagnostics.Stopwatch.Frequency * 1000;//milliseconds
+                times[i] = System.Convert.ToDouble(this.watchQueue.Dequeue()) / Stopwatch.Frequency * 1000;//milliseconds
             }
             double maxTime = times.Max();
             double minTime = times.Min();
             double aveTime = times.Average();
-            double stDevTime = Utility.CalculateStdDev(times); ;
+            double stDevTime = Utility.CalculateStdDev(times);
             using (StreamWriter log = new StreamWriter(name + DateTime.Now.ToFileTime().ToString() + ".csv", false))
             {
                 log.WriteLine("The StopWatchQueue contains {0} entries", times.Length);
@@ -232,7 +232,7 @@ namespace RALMEDEX.DASLib.Utility
             {
                 lock (_ByteQueueLock)
                 {
-                    if ((newData == null || newData.Length == 0))
+                    if (newData == null || newData.Length == 0)
                     {
                         if (_NullPolicy == NullPolicy.DenyNull)
                         {
@@ -295,7 +295,7 @@ namespace RALMEDEX.DASLib.Utility
                     {
                         return _ByteQueue.Dequeue();
                     }
-                    int total = _ByteQueue.Sum((T[] arr) => arr.Length);
+                    int total = _ByteQueue.Sum(arr => arr.Length);
                     if (total == 0)
                     {
                         APILogger.LogString("SecureQueue.Dequeue: The queue(" + Name + ") has 0 bytes!");
@@ -306,7 +306,7 @@ namespace RALMEDEX.DASLib.Utility
                     while (_ByteQueue.Count > 0)
                     {
                         T[] next = _ByteQueue.Dequeue();
-                        System.Array.Copy(next, 0, large, location, next.Length);
+                        Array.Copy(next, 0, large, location, next.Length);
                         location = location + next.Length;
                     }
                     return large;
@@ -383,8 +383,8 @@ namespace RALMEDEX.DASLib.Utility
 
         public static void Convert(byte[] input, int offset, out Int32 value)
         {
-            value = (Int32)((input[offset] << 24) | (input[offset + 1] << 16)
-                | (input[offset + 2] << 8) | input[offset + 3]);
+            value = (input[offset] << 24) | (input[offset + 1] << 16)
+                | (input[offset + 2] << 8) | input[offset + 3];
         }
 
         public static void Convert(byte[] input, int offset, out UInt64 value)
@@ -437,7 +437,7 @@ namespace RALMEDEX.DASLib.Utility
 
         static public Byte[] ToByteArray(Byte input)
         {
-            return new byte[] { (Byte)input };
+            return new byte[] { input };
         }
 
         static public Byte[] ToByteArray(UInt16 input)
