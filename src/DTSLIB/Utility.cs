@@ -32,7 +32,7 @@ namespace RALMEDEX.DASLib.Utility
     ///   collection = MyDictionary.Dictionary;
     ///
     /// To Recall:
-    ///    XMLDictionary CurDict = new XMLDictionary()
+    ///    XmlDictionary CurDict = new XmlDictionary()
     ///    CurDict.Dictionary = new SerializableDictionary<... ,....>;
     ///    MyDictionary.Dictionary  = CurDict.Dictionary;
     /// </summary>
@@ -425,13 +425,13 @@ namespace RALMEDEX.DASLib.Utility
 
         static public Byte[] ToByteArray(String input)
         {
-            var tmp = input.ToCharArray();
-            Byte[] ret = new byte[tmp.Length + 1];
-            for (int i = 0; i < tmp.Length; i++)
+            var chars = input.ToCharArray();
+            Byte[] ret = new byte[chars.Length + 1];
+            for (int i = 0; i < chars.Length; i++)
             {
-                ret[i] = (Byte)tmp[i];
+                ret[i] = (Byte)chars[i];
             }
-            ret[tmp.Length] = 0;
+            ret[chars.Length] = 0;
             return ret;
         }
 
