@@ -10,7 +10,7 @@ using RALMEDEX.DASLib.Utility;
 namespace RALMEDEX.DASLib.Example
 {
     /// <summary>
-    /// Uses each job of DTSLIB once and prints what it gives.
+    /// Uses each part of DTSLIB once and prints what it gives.
     /// </summary>
     static class Program
     {
